@@ -9,7 +9,7 @@ public class LaunchTests
     public void LaunchTable_StartsTheExeInItsFolderPlayingTheTable()
     {
         var folder = StandIn.NewFolder();
-        var table = StandIn.CreateTable(folder);
+        var table = StandIn.CreateFile(folder);
         var argsFile = Path.Combine(folder, "args.txt");
         Environment.SetEnvironmentVariable(StandIn.ArgsFileVariable, argsFile);
         try
@@ -37,7 +37,7 @@ public class LaunchTests
     public void LaunchTable_RejectsBlankOrMissingExeAndTable()
     {
         var folder = StandIn.NewFolder();
-        var table = StandIn.CreateTable(folder);
+        var table = StandIn.CreateFile(folder);
         var missing = Path.Combine(folder, "missing");
 
         Assert.Throws<ArgumentException>(() => VpLauncher.LaunchTable(" ", table));

@@ -16,14 +16,14 @@ internal static class StandIn
 
     public static string NewFolder() => Directory.CreateTempSubdirectory("vpfrontend-tests-").FullName;
 
-    public static string CreateTable(string folder, string name = "Test Table.vpx")
+    public static string CreateFile(string folder, string name = "Test Table.vpx")
     {
         var path = Path.Combine(folder, name);
         File.WriteAllText(path, string.Empty);
         return path;
     }
 
-    public static Process Launch() => VpLauncher.LaunchTable(ExePath, CreateTable(NewFolder()));
+    public static Process Launch() => VpLauncher.LaunchTable(ExePath, CreateFile(NewFolder()));
 
     public static void Stop(Process process)
     {

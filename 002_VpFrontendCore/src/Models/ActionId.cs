@@ -5,13 +5,13 @@ namespace VpFrontend.Core.Models;
 /// </summary>
 public enum ActionId
 {
-    NavigateUp,
-    NavigateDown,
-    LaunchTable,
-    ActionButton1,
-    ActionButton2,
-    ActionButton3,
-    ActionButton4,
-    ToggleFavoriteFilter,
-    Exit
+    FrontendNavigateUp,
+    FrontendNavigateDown,
+    FrontendPlay,
+    FrontendMedia1,
+    FrontendMedia2,
+    FrontendMedia3,
+    FrontendMedia4,
+    FrontendFavorites,
+    FrontendExit
 }
