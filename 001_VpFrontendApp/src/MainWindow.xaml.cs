@@ -49,8 +49,8 @@ namespace VpFrontend.App
         private const int GamepadPollingIntervalMs = 33; // ~30 Hz
         
         // Fullscreen state tracking
-        private WindowStyle _savedWindowStyle;
-        private ResizeMode _savedResizeMode;
+        private WindowStyle _savedWindowStyle = WindowStyle.SingleBorderWindow;
+        private ResizeMode _savedResizeMode = ResizeMode.CanResize;
         private WindowState _savedWindowState;
         private double _savedLeft;
         private double _savedTop;
@@ -463,7 +463,7 @@ namespace VpFrontend.App
                         new ProcessAdapter(_lastVpProcess),
                         VpProcessKiller.DefaultGracefulTimeout,
                         _exitProcedure!,
-                        VpExitStrategy.Combined);
+                        VpExitStrategy.Both);
                 }
 
                 UpdateExitButtonText();
@@ -555,7 +555,7 @@ namespace VpFrontend.App
                             new ProcessAdapter(_lastVpProcess),
                             VpProcessKiller.DefaultGracefulTimeout,
                             _exitProcedure!,
-                            VpExitStrategy.Combined);
+                            VpExitStrategy.Both);
                     }
                 }
                 catch (Exception ex)
@@ -886,7 +886,7 @@ namespace VpFrontend.App
                         new ProcessAdapter(_lastVpProcess),
                         VpProcessKiller.DefaultGracefulTimeout,
                         _exitProcedure!,
-                        VpExitStrategy.Combined);
+                        VpExitStrategy.Both);
                 }
 
                 UpdateExitButtonText();
@@ -929,7 +929,7 @@ namespace VpFrontend.App
                         new ProcessAdapter(process),
                         VpProcessKiller.DefaultGracefulTimeout,
                         _exitProcedure!,
-                        VpExitStrategy.Combined);
+                        VpExitStrategy.Both);
                 }
 
                 // Restore window on UI thread
