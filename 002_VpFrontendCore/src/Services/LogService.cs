@@ -10,7 +10,7 @@ public static class LogService
 {
     private static readonly object Sync = new();
 
-    public static string LogFilePath { get; } = Path.Combine(
+    private static readonly string LogFilePath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VpFrontend", "VpFrontend.log");
 
     public static void Log(string message)
