@@ -144,13 +144,11 @@ namespace VpFrontend.App
             // Register hotkey using config (after window is loaded)
             var config = _configService.Load();
             var currentWindow = new WindowInteropHelper(this);
-            if (_hotkeyService.Register(currentWindow.Handle, config.Hotkey))
-            {
-                // The handler is attached only when registration succeeds. A failed registration
-                // is reported in the tray, and startup continues without the hotkey.
-                _hotkeyService.HotkeyPressed += HotkeyService_HotkeyPressed;
-            }
-            else
+            // The handler is attached even when registration fails, so a hotkey registered later
+            // from Setup works. A failed registration is reported in the tray, and startup
+            // continues without the hotkey.
+            _hotkeyService.HotkeyPressed += HotkeyService_HotkeyPressed;
+            if (!_hotkeyService.Register(currentWindow.Handle, config.Hotkey))
             {
                 // Failed to register hotkey - show notification but continue
                 _notifyIcon?.ShowBalloonTip(5000, "VP Frontend", 
@@ -987,9 +985,7 @@ namespace VpFrontend.App
                 LogService.Log("Exit: restoring fullscreen: true");
                 ApplyFrontendFullscreen(true);
                 // Cleared after one use, so the restore paths that can follow one session (Exited,
-                // the watcher, RETURN) reapply fullscreen at most once. A second
-                // ApplyFrontendFullscreen(true) would save the fullscreen style as the state to
-                // return to.
+                // the watcher, RETURN) reapply fullscreen at most once.
                 _wasFullscreenBeforeLaunch = false;
             }
 
@@ -1353,11 +1349,15 @@ namespace VpFrontend.App
         /// <summary>
         /// Entering fullscreen saves the current style, resize mode and state. The position and
         /// size are saved only when none of them is NaN, otherwise the earlier values are kept.
+        /// When the window is fullscreen already, the state saved on entering it is kept.
         /// </summary>
         private void ApplyFrontendFullscreen(bool isFullscreen)
         {
             if (isFullscreen)
             {
+                if (WindowStyle == WindowStyle.None && WindowState == WindowState.Maximized)
+                    return;
+
                 // Save current window state for restoration
                 _savedWindowStyle = WindowStyle;
                 _savedResizeMode = ResizeMode;

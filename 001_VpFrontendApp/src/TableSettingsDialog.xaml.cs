@@ -251,9 +251,11 @@ namespace VpFrontend.App
                 var selectedPath = dialog.FileName;
                 var selectedDir = Path.GetDirectoryName(selectedPath);
                 
-                // The check compares the file's directory against the folder text as configured,
-                // ignoring case. On a mismatch, the stored path stays as it was.
-                if (selectedDir != null && selectedDir.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                // The check compares the file's path against the folder text as configured, ended
+                // by a separator so that "C:\Buttons" does not match "C:\ButtonsOld", ignoring case.
+                // On a mismatch, the stored path stays as it was.
+                var folderRoot = Path.EndsInDirectorySeparator(folder) ? folder : folder + Path.DirectorySeparatorChar;
+                if (selectedDir != null && selectedPath.StartsWith(folderRoot, StringComparison.OrdinalIgnoreCase))
                 {
                     var viewModel = (TableSettingsViewModel)DataContext;
                     switch (buttonNumber)
@@ -314,7 +316,8 @@ namespace VpFrontend.App
                 var selectedPath = dialog.FileName;
                 var selectedDir = Path.GetDirectoryName(selectedPath);
                 
-                if (selectedDir != null && selectedDir.StartsWith(_config.Button4Folder, StringComparison.OrdinalIgnoreCase))
+                var folderRoot = Path.EndsInDirectorySeparator(_config.Button4Folder) ? _config.Button4Folder : _config.Button4Folder + Path.DirectorySeparatorChar;
+                if (selectedDir != null && selectedPath.StartsWith(folderRoot, StringComparison.OrdinalIgnoreCase))
                 {
                     ((TableSettingsViewModel)DataContext).Button4VideoPath = dialog.FileName;
                 }

@@ -322,6 +322,7 @@ public class MainViewModel : INotifyPropertyChanged
             // list unchanged and reports the error in StatusMessage.
             _configService.Save(_config);
 
+            var selectedPath = SelectedTable?.TablePath;
             // Each Add raises its own collection change, so bound lists update one item at a time.
             Tables.Clear();
             foreach (var table in tables)
@@ -331,8 +332,13 @@ public class MainViewModel : INotifyPropertyChanged
 
             OnPropertyChanged(nameof(HasTables));
 
-            // An existing selection is kept across a reload. It may still point at an entry from
-            // the previous scan.
+            // An existing selection moves to the reloaded entry of the same table file; when that
+            // table is gone, the first table is selected below.
+            if (selectedPath != null)
+            {
+                SelectedTable = Tables.FirstOrDefault(t => string.Equals(t.TablePath, selectedPath, StringComparison.OrdinalIgnoreCase));
+            }
+
             if (Tables.Count > 0 && SelectedTable == null)
             {
                 // On the first call from the constructor the view does not exist yet, so the

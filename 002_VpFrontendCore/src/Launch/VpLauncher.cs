@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace VpFrontend.Core.Launch;
 
@@ -64,12 +65,11 @@ public static class VpLauncher
             UseShellExecute = false
         };
 
-        // Add launch arguments (split by space)
+        // Add launch arguments (split by white space outside double quotes)
         if (!string.IsNullOrWhiteSpace(launchArgs))
         {
-            // Splitting on single spaces means quoted arguments containing spaces are broken
-            // apart: "-a \"b c\"" gives three arguments.
-            foreach (var arg in launchArgs.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            // A quoted value stays one argument without its quotes: "-a \"b c\"" gives two.
+            foreach (var arg in SplitArguments(launchArgs))
             {
                 startInfo.ArgumentList.Add(arg);
             }
@@ -78,15 +78,20 @@ public static class VpLauncher
         // Add table path
         startInfo.ArgumentList.Add(tablePath);
 
-        // Add optional arguments (split by space)
+        // Add optional arguments (split the same way)
         if (!string.IsNullOrWhiteSpace(optionalArgs))
         {
-            foreach (var arg in optionalArgs.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var arg in SplitArguments(optionalArgs))
             {
                 startInfo.ArgumentList.Add(arg);
             }
         }
 
         return startInfo;
+    }
+
+    private static IEnumerable<string> SplitArguments(string arguments)
+    {
+        return Regex.Matches(arguments, "(?:[^\\s\"]+|\"[^\"]*\"?)+").Select(match => match.Value.Replace("\"", string.Empty));
     }
 }
