@@ -26,7 +26,7 @@ namespace VpFrontend.App
     /// </summary>
     public partial class MainWindow : Window
     {
-        // Mapping invariant: Visual position Button1-4 in MainWindow.xaml = BigButton1State-BigButton4State semantics
+        // Mapping invariant: Visual position Button1-4 in MainWindow.xaml = _btn1State-_btn4State semantics
         private readonly MainViewModel _viewModel;
         private WinForms.NotifyIcon? _notifyIcon;
         private HotkeyService? _hotkeyService;

@@ -53,8 +53,8 @@ public class VpExitProcedure
     /// <param name="win32">The Win32 interface to use for window operations.</param>
     public VpExitProcedure(IWin32 win32)
     {
-            _win32 = win32 ?? throw new ArgumentNullException(nameof(win32));
-        }
+        _win32 = win32 ?? throw new ArgumentNullException(nameof(win32));
+    }
 
     /// <summary>
     /// Safely gets the process ID, handling cases where process has exited.

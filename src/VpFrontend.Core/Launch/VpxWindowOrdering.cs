@@ -70,10 +70,10 @@ public class VpxWindowOrdering
     /// <param name="win32">The Win32 interface to use for window operations.</param>
     public VpxWindowOrdering(Win32.IWin32 win32)
     {
-            // A null interface fails here, at construction, rather than at the first window
-            // operation.
-            _win32 = win32 ?? throw new ArgumentNullException(nameof(win32));
-        }
+        // A null interface fails here, at construction, rather than at the first window
+        // operation.
+        _win32 = win32 ?? throw new ArgumentNullException(nameof(win32));
+    }
 
     /// <summary>
     /// Creates an instance with the default Win32 implementation.
